@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.Text;
 
 using AppServer;
-using KNmIcbdiBD;
 using Xunit;
 
 namespace KNmIcbdiBD.Tests
@@ -71,8 +70,9 @@ namespace KNmIcbdiBD.Tests
             k.AS_ApplyUpdates(prov, Encoding.UTF8.GetBytes(text), 0, out errorCount, ref ownerData);
         }
 
-        private string Records(out int recsOut)
+        private string Records()
         {
+            int recsOut;
             object p = DBNull.Value;
             return Encoding.UTF8.GetString((byte[])k.AS_GetRecords(prov, -1, out recsOut, 0, null, ref p, ref ownerData));
         }
@@ -127,8 +127,7 @@ namespace KNmIcbdiBD.Tests
             Assert.Equal(DBNull.Value, k.AS_ApplyUpdates(prov, Encoding.UTF8.GetBytes("a"), 0, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
             Assert.Equal("od", ownerData);
-            int recsOut;
-            Assert.Equal("a", Records(out recsOut));
+            Assert.Equal("a", Records());
         }
 
         [Fact]
@@ -197,11 +196,10 @@ namespace KNmIcbdiBD.Tests
         {
             Save("a");
             Drop();
-            int recsOut;
-            Assert.Equal("a", Records(out recsOut));
+            Assert.Equal("a", Records());
             Drop();
             Save("b");
-            Assert.Equal("ab", Records(out recsOut));
+            Assert.Equal("ab", Records());
             Drop();
             object dataOut;
             string error;
@@ -214,8 +212,7 @@ namespace KNmIcbdiBD.Tests
         {
             Assert.Equal(1, Login(k, "ana", ""));
             Drop();
-            int recsOut;
-            Assert.Equal("Password required", ComMessage(() => Records(out recsOut)));
+            Assert.Equal("Password required", ComMessage(() => Records()));
         }
 
         /// <summary>
