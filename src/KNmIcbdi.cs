@@ -62,7 +62,11 @@ namespace KNmIcbdiBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it.
+            // The old channel is aborted before a new one replaces it.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmIcbdiWCF>(valueA, valueB).Channel;
         }
 
@@ -117,8 +121,7 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                // Reconnects and retries exactly once. This also applies after a timeout, so a
-                // timed-out update may be sent twice.
+                // Reconnects and retries exactly once.
                 InicializaServer();
                 rvar = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rvar == null)
@@ -130,14 +133,9 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
+                // The server may have applied the update already, so it is not sent again.
                 InicializaServer();
-                rvar = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (rvar == null)
-                {
-                    return System.DBNull.Value;
-                }
-                return rvar;
+                throw new COMException(tex.GetType().FullName + Message);
 
             }
             catch (Exception ex)
@@ -629,7 +627,7 @@ namespace KNmIcbdiBD
 
         /// <summary>
         /// This is the only call with output parameters that is retried. The input is cast again in
-        /// each handler because variables declared in try are out of scope in catch.
+        /// the retry because variables declared in try are out of scope in catch.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -658,12 +656,9 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
+                // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                object[] pCOMIN = (object[])pDataIN;
-                object[] pCOMOUT;
-                int rvar = com.EjecutarSQL(pCOMIN, out pCOMOUT, out pStError);
-                pDataOUT = pCOMOUT;
-                return rvar;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
 
             }
             catch (Exception ex)

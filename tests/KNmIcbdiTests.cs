@@ -197,12 +197,15 @@ namespace KNmIcbdiBD.Tests
             Save("a");
             Drop();
             Assert.Equal("a", Records());
+            // Under Mono a drop shows as a timeout: an update or a statement may have run on the
+            // server, so the channel is rebuilt and logged in again but nothing is sent twice.
             Drop();
-            Save("b");
-            Assert.Equal("ab", Records());
+            Assert.Equal("System.TimeoutException" + Inactividad, ComMessage(() => Save("b")));
+            Assert.Equal("a", Records());
             Drop();
             object dataOut;
             string error;
+            Assert.Equal("System.TimeoutException  " + Inactividad, ComMessage(() => k.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)));
             Assert.Equal(0, k.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal("ana", ((object[])dataOut)[1]);
         }
