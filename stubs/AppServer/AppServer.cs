@@ -11,14 +11,13 @@ using KNmIcbdiBD.ServiceReference;
 namespace AppServer
 {
     /// <summary>
-    /// One instance per session. Providers (named lists of byte[] data packets), the ended
-    /// programs and the login count are shared by all sessions.
+    /// One instance per session. Providers (named lists of byte[] data packets) and the login
+    /// count are shared by all sessions.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IKNmIcbdiWCF
     {
         private static readonly Dictionary<string, List<byte[]>> providers = new Dictionary<string, List<byte[]>>();
-        private static readonly List<string> salidas = new List<string>();
         private static int logins;
         private string user;
         private object empresa;
@@ -175,10 +174,6 @@ namespace AppServer
         public void ActualizarSalidas(string pStCodProg)
         {
             Check();
-            lock (salidas)
-            {
-                salidas.Add(pStCodProg);
-            }
             Console.WriteLine("Program ended: " + pStCodProg);
         }
 
