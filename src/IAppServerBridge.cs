@@ -11,7 +11,7 @@ namespace KNmIcbdiBD
     [Guid("8188C88A-4756-4C8A-9ED7-5E31FF82B4E0")]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

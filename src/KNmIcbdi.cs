@@ -37,8 +37,8 @@ namespace KNmIcbdiBD
         /// Endpoint arguments kept so InicializaServer can rebuild the channel with the same
         /// values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmIcbdi() { }
 
@@ -51,23 +51,23 @@ namespace KNmIcbdiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The old channel is aborted before a new one replaces it.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKNmIcbdiWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmIcbdiWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
