@@ -20,7 +20,7 @@ namespace KNmIcbdiBD
     
     public class KNmIcbdi : KNmIcbdiBD.IAppServerBridge, Midas.IAppServer, IDisposable
     {
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Replaced by Set_Appserver, including during reconnects. Every call fails until
         /// Set_Appserver has run at least once.
@@ -135,7 +135,7 @@ namespace KNmIcbdiBD
             {
                 // The server may have applied the update already, so it is not sent again.
                 InicializaServer();
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -248,7 +248,7 @@ namespace KNmIcbdiBD
             {
                 // Timeouts are not retried here. The caller gets the type name followed by the
                 // inactivity message.
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -278,7 +278,7 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -308,7 +308,7 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -338,7 +338,7 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -370,7 +370,7 @@ namespace KNmIcbdiBD
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -458,12 +458,12 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + Message);
+                throw new COMException(cex.GetType().FullName + MensajeInactividad);
 
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -491,12 +491,12 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -520,12 +520,12 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -552,12 +552,12 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -582,11 +582,11 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -610,12 +610,12 @@ namespace KNmIcbdiBD
             }
             catch (CommunicationException cex)
             {
-                throw new COMException(cex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -658,7 +658,7 @@ namespace KNmIcbdiBD
             {
                 // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
