@@ -18,14 +18,14 @@ namespace KNmIcbdiBD
     [ProgId("KNmIcbdiBD.KNmIcbdi")]
 
     
-    public class KNmIcbdi : KNmIcbdiBD.IAppServerBridge, Midas.IAppServer, IDisposable
+    public class KNmIcbdi : IAppServerBridge, Midas.IAppServer, IDisposable
     {
         private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Replaced by Set_Appserver, including during reconnects. Every call fails until
         /// Set_Appserver has run at least once.
         /// </summary>
-        private global::KNmIcbdiBD.ServiceReference.IKNmIcbdiWCF com;
+        private ServiceReference.IKNmIcbdiWCF com;
         /// <summary>
         /// Login input kept from the last ProgramLogin call, so InicializaServer can repeat the
         /// login with the same data.
@@ -110,7 +110,7 @@ namespace KNmIcbdiBD
                 // an empty one.
                 if (rvar == null)
                 {
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 }
                 return rvar;
             }
@@ -126,7 +126,7 @@ namespace KNmIcbdiBD
                 rvar = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rvar == null)
                 {
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 }
                 return rvar;
 
@@ -572,9 +572,7 @@ namespace KNmIcbdiBD
             try
             {
                 object[] pCOMIN = (object[])pDataIN;
-                int rvar = com.GenerarRMT(pCOMIN);
-
-                return rvar;
+                return com.GenerarRMT(pCOMIN);
             }
             catch (FaultException fex)
             {
